@@ -12,7 +12,7 @@ namespace PelviTo
         static void Main(string[] args)
         {
             baseFolderPath = AppDomain.CurrentDomain.BaseDirectory;
-            if(args != null && args.Length == 2 && args[0] == "relaunch")
+            if(args != null && args.Length >= 2 && args[0] == "relaunch")
             {
                 InstallApp(args[1]);
                 return;
