@@ -204,7 +204,7 @@ namespace PRIDALIN.WD
                             Version = files.Element("Version").Value,
                             Category = files.Element("Category").Value,
                             Action = files.Element("Action").Value == "Add" ? FileAction.Add : FileAction.Delete,
-                            Type = files.Element("FileType").Value == "Binary" ? FileType.Binary : FileType.Text
+                            Type = files.Element("FileType").Value == "Binary" ? FileType.Binary : FileType.Xml
                         };
 
                     foreach (var fileToDelete in filesChanged.Where(p => p.Action == FileAction.Delete))
@@ -484,7 +484,7 @@ namespace PRIDALIN.WD
             // Provide application parameters so that the relauched application knows where to do its work.
             string strProcessParams = "relaunch " + Directory.GetParent(baseFolderPath).Name;
 
-            if (Global.loginMode == LoginType.Single)
+            if (Global.loginMode == Global.pageType.SINGLE_PAGE)
             {
                 strProcessParams += " single-login-page";
             }

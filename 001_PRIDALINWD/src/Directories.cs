@@ -1,6 +1,4 @@
 using System.Windows;
-using PRIDALIN.MDL;
-using PRIDALIN.MDL.Tools;
 
 namespace PRIDALIN.WD
 {

@@ -1,0 +1,27 @@
+using System.Media;
+
+namespace NotificationHandler
+{
+    /// <summary>
+    /// What a notification balloon shows, and the token that opens its message in the page.
+    /// </summary>
+    public class NotifyData
+    {
+        public string superToken { get; set; }
+        public string message { get; set; }
+    }
+
+    public static class NotificationHandler
+    {
+        private static SoundPlayer player;
+
+        public static void StopSoundIfAny()
+        {
+            if (player != null)
+            {
+                player.Stop();
+                player = null;
+            }
+        }
+    }
+}
