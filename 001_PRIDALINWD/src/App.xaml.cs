@@ -76,6 +76,7 @@ namespace PRIDALIN.WD
             }
 
             base.OnStartup( e );
+            if ( e.Args != null && e.Args.Contains( Global.SINGE_PAGE_LOGIN ) ) Global.loginMode = Global.pageType.SINGLE_PAGE;
 
             // Check whether a new version of the app is already installed. In this case we re-launch the app to complete
             // the installation.
@@ -132,6 +133,7 @@ namespace PRIDALIN.WD
                     window.browserControl.Address = magic_url;
             }
             window.Show();
+            AutoUpdater.isAutoUpdateOn = true;
 
             // Temp cleanup runs on a pool thread after the window is shown, so it does not delay
             // startup.

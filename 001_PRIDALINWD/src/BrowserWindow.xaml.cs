@@ -10,6 +10,9 @@ namespace PRIDALIN.WD
         public BrowserWindow()
         {
             InitializeComponent();
+            browserControl.MenuHandler = new ContextMenuHandler();
+            browserControl.RegisterJsObject("desktopFeatures", new DesktopFeatures());
+            browserControl.RegisterJsObject("desktopActions", new DesktopActions());
         }
 
         public void ShowUpdatesReadyPrompt()

@@ -15,6 +15,16 @@ namespace NotificationHandler
     {
         private static SoundPlayer player;
 
+        /// <summary>
+        /// Plays a notification's sound from a file path or an address, stopping any sound before it.
+        /// </summary>
+        public static void PlaySound(string sound)
+        {
+            StopSoundIfAny();
+            player = new SoundPlayer(sound);
+            player.Play();
+        }
+
         public static void StopSoundIfAny()
         {
             if (player != null)
