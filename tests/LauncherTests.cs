@@ -23,9 +23,9 @@ namespace Tests
         static string RunLauncher(bool withNewVersion)
         {
             string install = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(Path.Combine(install, "App"));
-            File.WriteAllText(Path.Combine(install, "App", "old.txt"), "old");
             string appFolder = Path.Combine(install, "App");
+            Directory.CreateDirectory(appFolder);
+            File.WriteAllText(Path.Combine(appFolder, "old.txt"), "old");
             if (withNewVersion)
             {
                 appFolder = Path.Combine(install, "App_New");
