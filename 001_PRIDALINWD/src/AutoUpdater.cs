@@ -53,6 +53,7 @@ namespace PRIDALIN.WD
                 || (Environment.Version.Build == 30319 && Environment.Version.Revision > 34000))
             {
                 baseUpdateAppUrl += "4.5.2/";
+                return;
             }
 
             // default case.
@@ -121,8 +122,8 @@ namespace PRIDALIN.WD
             // We are using changed delegate to not to have cross-thread exceptions.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                // If app has not already been updated.
-                if (!IsAppUpdated())
+                // If the manifest was downloaded and the app has not already been updated.
+                if (e.Error == null && !IsAppUpdated())
                 {
                     tmrAutoUpdater.Stop();
                     ((Application.Current.MainWindow) as BrowserWindow).ShowUpdatesReadyPrompt();
@@ -177,8 +178,20 @@ namespace PRIDALIN.WD
             WebClient manifestDownloader = new WebClient();
             tempManifestFileName = Path.Combine(baseFolderPath, GetTempFileName());
 
-            // Synchronous download of manifest file.
-            manifestDownloader.DownloadFile(new Uri(baseUpdateAppUrl + MAINFEST_FILENAME), tempManifestFileName);
+            try
+            {
+                // Synchronous download of manifest file.
+                manifestDownloader.DownloadFile(new Uri(baseUpdateAppUrl + MAINFEST_FILENAME), tempManifestFileName);
+            }
+            catch (WebException)
+            {
+                if (_isAutoUpdateOn)
+                {
+                    tmrAutoUpdater.Start();
+                }
+                showFailureDialog("VelraRen - Update Failed", "Unable to download the update.\n\nPlease check your connection and try again.");
+                return;
+            }
 
             using (FileStream currentFiles = File.OpenRead(Path.Combine(baseFolderPath, MAINFEST_FILENAME)))
             {
@@ -377,6 +390,17 @@ namespace PRIDALIN.WD
                     // delete the processed files.
                     assembliesToBeUpdated.RemoveAt(0);
                     DownloadUpdatedFiles();
+                }));
+            }
+            else
+            {
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    if (_isAutoUpdateOn)
+                    {
+                        tmrAutoUpdater.Start();
+                    }
+                    showFailureDialog("VelraRen - Update Failed", "Unable to download the update.\n\nPlease check your connection and try again.");
                 }));
             }
         }
