@@ -52,9 +52,11 @@ namespace PRIDALIN.WD
 
         bool IContextMenuHandler.RunContextMenu(IWebBrowser browserControl, IBrowser browser, IFrame frame, IContextMenuParams parameters, IMenuModel model, IRunContextMenuCallback callback)
         {
-            // The model is read here, on the calling thread, and copied into plain tuples, so the
-            // dispatcher lambda works only with the copy.
+            // The model and the parameters are valid only during this call, so they are read here,
+            // on the calling thread, and the menu's commands work only with the copies.
             var menuItems = GetMenuItems(model);
+            var selectionText = parameters.SelectionText;
+            var misspelledWord = parameters.MisspelledWord;
             ChromiumWebBrowser c = (ChromiumWebBrowser)browserControl;
             c.Dispatcher.Invoke(new Action(() =>
             {
@@ -159,7 +161,7 @@ namespace PRIDALIN.WD
                                         {
                                             // Searches forward for the selected text, ignoring
                                             // case, as a new search rather than a find-next.
-                                            browser.GetHost().Find(0, parameters.SelectionText, true, false, false);
+                                            browser.GetHost().Find(0, selectionText, true, false, false);
                                             break;
                                         }
                                     case CefMenuCommand.Reload:
@@ -191,7 +193,7 @@ namespace PRIDALIN.WD
                                     case CefMenuCommand.SpellCheckAddToDictionary:
                                         {
                                             // Add the misspelled word to the dictionary
-                                            browser.GetHost().AddWordToDictionary(parameters.MisspelledWord);
+                                            browser.GetHost().AddWordToDictionary(misspelledWord);
                                             break;
                                         }
                                     // DevTools Actions
