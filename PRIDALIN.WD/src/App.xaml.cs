@@ -76,7 +76,7 @@ namespace PRIDALIN.WD
             }
 
             base.OnStartup( e );
-            if ( e.Args != null && e.Args.Contains( Global.SINGE_PAGE_LOGIN ) ) Global.loginMode = Global.pageType.SINGLE_PAGE;
+            if ( e.Args != null && e.Args.Contains( Global.SINGLE_PAGE_LOGIN ) ) Global.loginMode = Global.pageType.SINGLE_PAGE;
 
             // Check whether a new version of the app is already installed. In this case we re-launch the app to complete
             // the installation.

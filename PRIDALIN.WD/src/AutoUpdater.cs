@@ -16,7 +16,7 @@ namespace PRIDALIN.WD
 {
     public class AutoUpdater
     {
-        private const string MAINFEST_FILENAME = "AppManifest.xml";
+        private const string MANIFEST_FILENAME = "AppManifest.xml";
         // The folder for which we want to get updates for
         private static List<ManifestFile> assembliesToBeUpdated = null;
         private static string baseFolderPath = AppDomain.CurrentDomain.BaseDirectory;
@@ -28,7 +28,7 @@ namespace PRIDALIN.WD
         private static int totFilesTobeDownloaded = 0;
         private static System.Timers.Timer tmrAutoUpdater;
 
-        private static void SetPlatofrmSpecificUrl()
+        private static void SetPlatformSpecificUrl()
         {
             baseUpdateAppUrl = ConfigurationManager.AppSettings["appUpdateUrl"];
 
@@ -72,7 +72,7 @@ namespace PRIDALIN.WD
                     _isAutoUpdateOn = value;
                     if (_isAutoUpdateOn && !IsAppRunningUnderNewVersion())
                     {
-                        SetPlatofrmSpecificUrl();
+                        SetPlatformSpecificUrl();
                         if (tmrAutoUpdater == null)
                         {
                             int intFrequency = Convert.ToInt32(ConfigurationManager.AppSettings["autoUpdateCheckFrequency"]);
@@ -114,7 +114,7 @@ namespace PRIDALIN.WD
             tempManifestFileName = Path.Combine(baseFolderPath, GetTempFileName());
 
             manifestDownloader.DownloadFileCompleted += manifestDownloader_DownloadFileCompleted;
-            manifestDownloader.DownloadFileAsync(new Uri(baseUpdateAppUrl + MAINFEST_FILENAME), tempManifestFileName);
+            manifestDownloader.DownloadFileAsync(new Uri(baseUpdateAppUrl + MANIFEST_FILENAME), tempManifestFileName);
         }
 
         private static void manifestDownloader_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
@@ -134,9 +134,9 @@ namespace PRIDALIN.WD
         private static bool IsAppUpdated()
         {
             string strLocalManifest = string.Empty;
-            if (File.Exists(Path.Combine(baseFolderPath, MAINFEST_FILENAME)))
+            if (File.Exists(Path.Combine(baseFolderPath, MANIFEST_FILENAME)))
             {
-                using (StreamReader streamReader = File.OpenText(Path.Combine(baseFolderPath, MAINFEST_FILENAME)))
+                using (StreamReader streamReader = File.OpenText(Path.Combine(baseFolderPath, MANIFEST_FILENAME)))
                 {
                     strLocalManifest = streamReader.ReadToEnd();
                 }
@@ -181,7 +181,7 @@ namespace PRIDALIN.WD
             try
             {
                 // Synchronous download of manifest file.
-                manifestDownloader.DownloadFile(new Uri(baseUpdateAppUrl + MAINFEST_FILENAME), tempManifestFileName);
+                manifestDownloader.DownloadFile(new Uri(baseUpdateAppUrl + MANIFEST_FILENAME), tempManifestFileName);
             }
             catch (WebException)
             {
@@ -193,7 +193,7 @@ namespace PRIDALIN.WD
                 return;
             }
 
-            using (FileStream currentFiles = File.OpenRead(Path.Combine(baseFolderPath, MAINFEST_FILENAME)))
+            using (FileStream currentFiles = File.OpenRead(Path.Combine(baseFolderPath, MANIFEST_FILENAME)))
             {
                 var localManifest = XDocument.Load(currentFiles);
                 using (FileStream latestFiles = File.OpenRead(tempManifestFileName))
@@ -425,7 +425,7 @@ namespace PRIDALIN.WD
             File.Copy(Path.Combine(tempBaseFolderPath, strExeName), Path.Combine(strParentFolder, strExeName), true);
 
             // Copy the new manifest file into the temp folder before moving the entire temp folder into the new version folder.  
-            File.Copy(tempManifestFileName, tempBaseFolderPath + "\\" + MAINFEST_FILENAME, true);
+            File.Copy(tempManifestFileName, tempBaseFolderPath + "\\" + MANIFEST_FILENAME, true);
 
             string strNewBaseFolderPath = GetNewBaseFolderPath();
 
@@ -463,7 +463,7 @@ namespace PRIDALIN.WD
             tempBaseFolderPath = strNewBaseFolderPath;
 
             // Update the current manifest file to the latest version.
-            File.Copy(tempManifestFileName, baseFolderPath + "\\" + MAINFEST_FILENAME, true);
+            File.Copy(tempManifestFileName, baseFolderPath + "\\" + MANIFEST_FILENAME, true);
 
             return true;
         }

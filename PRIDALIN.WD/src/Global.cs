@@ -14,7 +14,7 @@ namespace PRIDALIN.WD
             SINGLE_PAGE, MULTI_PAGE
         }
 
-        public const string SINGE_PAGE_LOGIN = "single-login-page";
+        public const string SINGLE_PAGE_LOGIN = "single-login-page";
 
         public static bool isLoggedIn
         {
