@@ -103,7 +103,7 @@ namespace PRIDALIN.WD
             settings.LogSeverity = LogSeverity.Disable;
             CefSharpSettings.LegacyJavascriptBindingEnabled = true;
             CefSharpSettings.WcfEnabled = false;
-            Cef.Initialize( settings ); ;
+            Cef.Initialize( settings );
 
             // Allow the login page to query the API
             Cef.AddCrossOriginWhitelistEntry( "https://login.app.example",

@@ -126,7 +126,7 @@ namespace PRIDALIN.WD
                 if (e.Error == null && !IsAppUpdated())
                 {
                     tmrAutoUpdater.Stop();
-                    ((Application.Current.MainWindow) as BrowserWindow).ShowUpdatesReadyPrompt();
+                    (Application.Current.MainWindow as BrowserWindow).ShowUpdatesReadyPrompt();
                 }
             }));
         }
@@ -223,10 +223,10 @@ namespace PRIDALIN.WD
                     foreach (var fileToDelete in filesChanged.Where(p => p.Action == FileAction.Delete))
                     {
                         // Delete files scenario.
-                        string strTmpPath = GetActualFilePath(baseFolderPath, fileToDelete.FilePath, true);
+                        GetActualFilePath(baseFolderPath, fileToDelete.FilePath, true);
                     }
 
-                    assembliesToBeUpdated = filesChanged.Where(p => p.Action == FileAction.Add).Select(p => p).ToList();
+                    assembliesToBeUpdated = filesChanged.Where(p => p.Action == FileAction.Add).ToList();
                 }
             }
 
@@ -310,18 +310,15 @@ namespace PRIDALIN.WD
 
         private static void DownloadUpdatedFiles()
         {
-            bool fpistrue;
-
             if ((assembliesToBeUpdated == null) || (assembliesToBeUpdated.Count == 0))
             {
-                fpistrue = MarkDownloadCompletion();
-                if (fpistrue)
+                if (MarkDownloadCompletion())
                 {
-                    ((Application.Current.MainWindow) as BrowserWindow).ShowRestartPrompt();
+                    (Application.Current.MainWindow as BrowserWindow).ShowRestartPrompt();
                 }
                 else
                 {
-                    ((Application.Current.MainWindow) as BrowserWindow).ShowUpdatesReadyPrompt();
+                    (Application.Current.MainWindow as BrowserWindow).ShowUpdatesReadyPrompt();
                 }
                 if (_isAutoUpdateOn)
                 {
@@ -330,7 +327,7 @@ namespace PRIDALIN.WD
             }
             else
             {
-                ((Application.Current.MainWindow) as BrowserWindow).UpdateProgress((totFilesTobeDownloaded - assembliesToBeUpdated.Count) + 1, totFilesTobeDownloaded, 0);
+                (Application.Current.MainWindow as BrowserWindow).UpdateProgress((totFilesTobeDownloaded - assembliesToBeUpdated.Count) + 1, totFilesTobeDownloaded, 0);
 
                 // Start by updating assemblies (update in place with the downloaded temp file created and renamed in the current folder itself).
                 // After updating assemblies, swap temp folder with base folder for deeper folders.
@@ -386,7 +383,7 @@ namespace PRIDALIN.WD
                 // We are using changed delegate to not to have cross-thread exceptions.
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    ((Application.Current.MainWindow) as BrowserWindow).UpdateProgress((totFilesTobeDownloaded - assembliesToBeUpdated.Count) + 1, totFilesTobeDownloaded, 100);
+                    (Application.Current.MainWindow as BrowserWindow).UpdateProgress((totFilesTobeDownloaded - assembliesToBeUpdated.Count) + 1, totFilesTobeDownloaded, 100);
                     // delete the processed files.
                     assembliesToBeUpdated.RemoveAt(0);
                     DownloadUpdatedFiles();
@@ -410,7 +407,7 @@ namespace PRIDALIN.WD
             // We are using changed delegate to not to have cross-thread exceptions.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                ((Application.Current.MainWindow) as BrowserWindow).UpdateProgress((totFilesTobeDownloaded - assembliesToBeUpdated.Count) + 1, totFilesTobeDownloaded, e.ProgressPercentage);
+                (Application.Current.MainWindow as BrowserWindow).UpdateProgress((totFilesTobeDownloaded - assembliesToBeUpdated.Count) + 1, totFilesTobeDownloaded, e.ProgressPercentage);
             }));
         }
 

@@ -208,8 +208,6 @@ namespace PRIDALIN.WD
                                             break;
                                         }
                                 }
-
-                                return;
                             }, () => { CommandManager.InvalidateRequerySuggested(); return true; })
                         });
                     }
