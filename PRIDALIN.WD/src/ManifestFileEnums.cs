@@ -1,5 +1,3 @@
-using System.Windows;
-
 namespace PRIDALIN.WD
 {
     public enum FileType {Binary, Xml}
