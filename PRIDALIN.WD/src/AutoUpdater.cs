@@ -185,11 +185,7 @@ namespace PRIDALIN.WD
             }
             catch (WebException)
             {
-                if (_isAutoUpdateOn)
-                {
-                    tmrAutoUpdater.Start();
-                }
-                showFailureDialog("VelraRen - Update Failed", "Unable to download the update.\n\nPlease check your connection and try again.");
+                ShowDownloadFailure();
                 return;
             }
 
@@ -391,15 +387,18 @@ namespace PRIDALIN.WD
             }
             else
             {
-                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    if (_isAutoUpdateOn)
-                    {
-                        tmrAutoUpdater.Start();
-                    }
-                    showFailureDialog("VelraRen - Update Failed", "Unable to download the update.\n\nPlease check your connection and try again.");
-                }));
+                Application.Current.Dispatcher.BeginInvoke(new Action(ShowDownloadFailure));
             }
+        }
+
+        // A failed download ends this update: checks go on if auto-update is on, and the user is told.
+        private static void ShowDownloadFailure()
+        {
+            if (_isAutoUpdateOn)
+            {
+                tmrAutoUpdater.Start();
+            }
+            showFailureDialog("VelraRen - Update Failed", "Unable to download the update.\n\nPlease check your connection and try again.");
         }
 
         private static void clientAssemblyDownloader_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
